@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using N6502;
+using Cpu6502;
 
 namespace CodeTree6502
 {
@@ -49,7 +49,7 @@ namespace CodeTree6502
 		{
 			byte[] data = File.ReadAllBytes(filename);
 
-			int startAddr = ops.Calculate16BitAddress(data[0], data[1]);
+			int startAddr = OpcodeInfo.Calculate16BitAddress(data[0], data[1]);
 			int dataStart = 2; // first 2 bytes are the destination start addr
 
 			while (dataStart < data.Length)
@@ -651,18 +651,18 @@ namespace CodeTree6502
 					}
 
 					// check to follow any jumps (and branches)
-					if (ops.IsOpcodeJSR(data) || ops.IsOpcodeJump(data))
+					if (OpcodeInfo.IsOpcodeJSR(data) || OpcodeInfo.IsOpcodeJump(data))
 					{
-						int addr = ops.Calculate16BitAddress(m_C64Ram[PC + 1], m_C64Ram[PC + 2]);
+						int addr = OpcodeInfo.Calculate16BitAddress(m_C64Ram[PC + 1], m_C64Ram[PC + 2]);
 						if (ShouldAddressBeFollowed(addr))
 						{
 							m_needToLookAtStack.Push(addr);
 							AddUniqueToKnownJXXEntryPoints(addr);
 						}
 					}
-					else if (ops.IsOpcodeBranch(data))
+					else if (OpcodeInfo.IsOpcodeBranch(data))
 					{
-						int addr = ops.CalculateNewPCFromBranch(PC, m_C64Ram[PC + 1]);
+						int addr = OpcodeInfo.CalculateNewPCFromBranch(PC, m_C64Ram[PC + 1]);
 						if (ShouldAddressBeFollowed(addr))
 						{
 							m_needToLookAtStack.Push(addr);
@@ -675,12 +675,12 @@ namespace CodeTree6502
 					}
 
 					// stop at a return or a jump
-					if (ops.IsOpcodeReturn(data) || ops.IsOpcodeJump(data))
+					if (OpcodeInfo.IsOpcodeReturn(data) || OpcodeInfo.IsOpcodeJump(data))
 					{
 						keepLooking = false;
 					}
 
-					int opLen = ops.GetOpcodeLength(data);
+					int opLen = OpcodeInfo.GetOpcodeLength(data);
 
 					if (!m_asmLineList.ContainsKey(PC))
 					{
@@ -738,9 +738,9 @@ namespace CodeTree6502
 				{
 
 					// check to follow any jumps (and branches)
-					if (ops.IsOpcodeBranch(data))
+					if (OpcodeInfo.IsOpcodeBranch(data))
 					{
-						int addr = ops.CalculateNewPCFromBranch(PC, m_C64Ram[PC + 1]);
+						int addr = OpcodeInfo.CalculateNewPCFromBranch(PC, m_C64Ram[PC + 1]);
 						if (ShouldAddressBeFollowed(addr))
 						{
 							func.AddBranch(addr, PC);
@@ -752,9 +752,9 @@ namespace CodeTree6502
 						}
 						keepLooking = false; // exit on any branch for now - cannot follow as in same mem space
 					}
-					else if (ops.IsOpcodeJump(data))
+					else if (OpcodeInfo.IsOpcodeJump(data))
 					{
-						int addr = ops.Calculate16BitAddress(m_C64Ram[PC + 1], m_C64Ram[PC + 2]);
+						int addr = OpcodeInfo.Calculate16BitAddress(m_C64Ram[PC + 1], m_C64Ram[PC + 2]);
 						if (ShouldAddressBeFollowed(addr))
 						{
 							func.AddJumpee(addr);
@@ -762,21 +762,21 @@ namespace CodeTree6502
 
 						keepLooking = false;
 					}
-					else if (ops.IsOpcodeJSR(data))
+					else if (OpcodeInfo.IsOpcodeJSR(data))
 					{
-						int addr = ops.Calculate16BitAddress(m_C64Ram[PC + 1], m_C64Ram[PC + 2]);
+						int addr = OpcodeInfo.Calculate16BitAddress(m_C64Ram[PC + 1], m_C64Ram[PC + 2]);
 						if (ShouldAddressBeFollowed(addr))
 						{
 							func.AddCallee(addr);
 						}
 					}
 					// if return, are turning point
-					else if (ops.IsOpcodeReturn(data) || m_forcedStops.Contains(PC))
+					else if (OpcodeInfo.IsOpcodeReturn(data) || m_forcedStops.Contains(PC))
 					{
 						keepLooking = false;
 					}
 
-					int opLen = ops.GetOpcodeLength(data);
+					int opLen = OpcodeInfo.GetOpcodeLength(data);
 					PC += opLen;
 					func.EndAddress = PC; // end is one past the last byte in the function
 					firstPass = false;

@@ -257,19 +257,19 @@ namespace VICEPDBMakeFunctions
                                 monData[2] = 0;
 
 
-                            if (N6502.ops.DoesOpcodeReadMemory(monData[0]))
+                            if (Cpu6502.OpcodeInfo.DoesOpcodeReadMemory(monData[0]))
                             {
                                 // opcode reads memory location
-                                int usedAddress = N6502.ops.GetAddressUsedByOpcode(monData[0], monData[1], monData[2]);
+                                int usedAddress = Cpu6502.OpcodeInfo.GetAddressUsedByOpcode(monData[0], monData[1], monData[2]);
                                 if(data.ReadFrom.IndexOf(usedAddress) < 0)
                                 {
                                     data.ReadFrom.Add(usedAddress);
                                 }
                             }
 
-                            if(N6502.ops.DoesOpcodeTrashMemory(monData[0]))
+                            if(Cpu6502.OpcodeInfo.DoesOpcodeTrashMemory(monData[0]))
                             {
-                                int usedAddress = N6502.ops.GetAddressUsedByOpcode(monData[0], monData[1], monData[2]);
+                                int usedAddress = Cpu6502.OpcodeInfo.GetAddressUsedByOpcode(monData[0], monData[1], monData[2]);
                                 if (data.WriteTo.IndexOf(usedAddress) < 0)
                                 {
                                     data.WriteTo.Add(usedAddress);
