@@ -100,5 +100,13 @@ namespace VICEPDBMakeFunctions.Tests
             Assert.Equal("x != $03", (string)assert["Condition"]);
             Assert.Equal("X must be 3", (string)assert["Msg"]);
         }
+
+        [Fact]
+        public void FirstLineOfASourceFileIsListed()
+        {
+            var (json, _) = RunOnSample(false);
+
+            Assert.Equal(new[] { "080D other   lda #1" }, LinesAt(Function(json, 0x080d), 0x080d));
+        }
     }
 }

@@ -215,7 +215,7 @@ namespace VICEPDBMakeFunctions
 
                     int sfn = m_classifiedTassLines[i].sourceFileNumber;
                     int sln = m_classifiedTassLines[i].sourceLineNumber - 1;// SOF is hence 0, not 1
-                    if (sln > 0)
+                    if (sln >= 0)
                     {
                         string sourceFound = m_fileNumToFileData[sfn][sln];
                         sourceFound = sourceFound.Replace("\t", "    ");
