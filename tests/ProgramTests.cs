@@ -108,5 +108,16 @@ namespace VICEPDBMakeFunctions.Tests
 
             Assert.Equal(new[] { "080D other   lda #1" }, LinesAt(Function(json, 0x080d), 0x080d));
         }
+
+        [Fact]
+        public void AssertsLessOrEqualAndGreaterOrEqualAreInverted()
+        {
+            var (json, viceFile) = RunOnSample(true);
+
+            var lines = viceFile.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Contains("break $082f if y >= $00", lines);
+            Assert.Contains("break $081c if x <= $01", lines);
+            Assert.Equal("y >= $00", (string)json["AssertInfo"].Single(a => (string)a["Label"] == "printit.ASSERT_le")["Condition"]);
+        }
     }
 }

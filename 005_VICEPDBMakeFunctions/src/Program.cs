@@ -695,17 +695,17 @@ namespace VICEPDBMakeFunctions
                     var condition = splitted[1];
                     condition = condition.Replace("==", "%=");
                     condition = condition.Replace("!=", "%!");
+                    condition = condition.Replace("<=", "%l");
+                    condition = condition.Replace(">=", "%g");
                     condition = condition.Replace("<", "%<");
                     condition = condition.Replace(">", "%>");
-                    condition = condition.Replace("<=", "%<=");
-                    condition = condition.Replace(">=", "%>=");
 
                     condition = condition.Replace("%=", "!=");
                     condition = condition.Replace("%!", "==");
                     condition = condition.Replace("%<", ">");
                     condition = condition.Replace("%>", "<");
-                    condition = condition.Replace("%<=", ">=");
-                    condition = condition.Replace("%>=", "<=");
+                    condition = condition.Replace("%l", ">=");
+                    condition = condition.Replace("%g", "<=");
 
                     ad.Condition = condition;
                     ad.Msg = splitted[2];
