@@ -26,7 +26,7 @@ namespace VICEPDBMakeFunctions.Tests
             return (process.ExitCode, output);
         }
 
-        static (JObject json, string viceFile) RunOnSample(bool withViceFile)
+        static (JObject json, string[] viceLines) RunOnSample(bool withViceFile)
         {
             string folder = Directory.CreateTempSubdirectory().FullName;
             string jsonFile = Path.Combine(folder, "demo.json");
@@ -34,7 +34,7 @@ namespace VICEPDBMakeFunctions.Tests
             var args = new[] { "demo.prg", "demo.lst", "demo.lbl", jsonFile, viceFile };
             var (exitCode, _) = Run(withViceFile ? args : args.Take(4).ToArray());
             Assert.Equal(0, exitCode);
-            return (JObject.Parse(File.ReadAllText(jsonFile)), withViceFile ? File.ReadAllText(viceFile) : null);
+            return (JObject.Parse(File.ReadAllText(jsonFile)), withViceFile ? File.ReadAllLines(viceFile) : null);
         }
 
         static JObject Function(JObject json, int startAddr)
@@ -89,9 +89,8 @@ namespace VICEPDBMakeFunctions.Tests
         [Fact]
         public void FifthArgumentGivesBreaksAndAsserts()
         {
-            var (json, viceFile) = RunOnSample(true);
+            var (json, lines) = RunOnSample(true);
 
-            var lines = viceFile.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
             Assert.Contains("break $0829", lines);
             Assert.Contains("break $0820 if x != $03", lines);
             var assert = json["AssertInfo"].Single(a => (string)a["Label"] == "ASSERT_x");
@@ -112,9 +111,8 @@ namespace VICEPDBMakeFunctions.Tests
         [Fact]
         public void AssertsLessOrEqualAndGreaterOrEqualAreInverted()
         {
-            var (json, viceFile) = RunOnSample(true);
+            var (json, lines) = RunOnSample(true);
 
-            var lines = viceFile.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
             Assert.Contains("break $082f if y >= $00", lines);
             Assert.Contains("break $081c if x <= $01", lines);
             Assert.Equal("y >= $00", (string)json["AssertInfo"].Single(a => (string)a["Label"] == "printit.ASSERT_le")["Condition"]);
