@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -78,7 +79,7 @@ namespace VICEPDBMakeFunctions.Tests
             Assert.Equal(new[] { 0xfb }, start["ReadWrite"].ToObject<int[]>());
             Assert.Equal("printit._next", (string)Function(json, 0x082a)["LocalToFullCodeLabels"]["_next"]);
 
-            var codeLabels = json["CodeLabels"].ToObject<System.Collections.Generic.Dictionary<int, string>>();
+            var codeLabels = json["CodeLabels"].ToObject<Dictionary<int, string>>();
             Assert.Equal("start", codeLabels[0x0810]);
             Assert.Equal("loop", codeLabels[0x0815]);
             Assert.DoesNotContain("bump", codeLabels.Values);      // ;&&NotCodeEntry

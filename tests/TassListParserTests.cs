@@ -8,8 +8,9 @@ namespace VICEPDBMakeFunctions.Tests
     /// </summary>
     public class TassListParserTests
     {
-        static Line Parse(string text, int filenum = 1)
+        static Line Parse(string text)
         {
+            int filenum = 1;
             return Parser.buildAndFilloutTassListLine(text, 20, ref filenum);
         }
 
