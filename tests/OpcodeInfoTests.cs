@@ -52,5 +52,14 @@ namespace VICEPDBMakeFunctions.Tests
             Assert.False(OpcodeInfo.IsOpcodeBranch(0x60));
             Assert.True(OpcodeInfo.IsOpcodeReturn(0x60));
         }
+
+        [Fact]
+        public void ShiftsOfMemoryReadAndWriteMemoryNotA()
+        {
+            Assert.False(OpcodeInfo.DoesOpcodeModifyA(0x06));   // asl zp
+            Assert.True(OpcodeInfo.DoesOpcodeTrashMemory(0x06));
+            Assert.True(OpcodeInfo.DoesOpcodeModifyA(0x0a));    // asl a
+            Assert.True(OpcodeInfo.DoesOpcodeReadMemory(0x46)); // lsr zp reads what it shifts, as asl zp does
+        }
     }
 }
