@@ -30,6 +30,17 @@ namespace VICEPDBMakeFunctions.Tests
         }
 
         [Fact]
+        public void ParseLineKeepsColonsAndEqualsInTheValue()
+        {
+            var line = Parser.parseLine("code.asm:2:1: name = \"a:b=c\"");
+
+            Assert.Equal("code.asm", line.file);
+            Assert.Equal(2, line.lineNum);
+            Assert.Equal("name", line.label);
+            Assert.Equal("\"a:b=c\"", line.value);
+        }
+
+        [Fact]
         public void ValueIsAStringOrAnArrayByItsFirstCharacter()
         {
             var text = Parser.parseLine("code.asm:2:1: name = \"demo\"");

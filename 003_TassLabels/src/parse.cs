@@ -15,7 +15,8 @@ namespace TassLabels
     public class Parser
     {
         public static Line parseLine(string line) {
-            string[] llbits = line.Split(':');
+            bool driveLetter = line.Length > 2 && line[1] == ':' && (line[2] == '\\' || line[2] == '/');
+            string[] llbits = line.Split(':', driveLetter ? 5 : 4); // the value may hold colons too
 
             //Handle files under windows
             // eg c:\Programming\C_and_C++\6502\TASM\asm\test_in_a.a
@@ -35,7 +36,7 @@ namespace TassLabels
             tll.lineNum = Int32.Parse(llbits[1]);
             tll.charOffset = Int32.Parse(llbits[2]);
 
-            string[] eqbits = llbits[3].Split('=');
+            string[] eqbits = llbits[3].Split('=', 2);
             tll.label = eqbits[0].Trim();
             tll.value = eqbits[1].Trim();
 
