@@ -15,9 +15,10 @@ namespace VICEPDBMakeFunctions.Tests
         }
 
         [Fact]
-        public void NumberedCodeLineWithHex()
+        public void CodeLineWithHexWithAndWithoutALineNumber()
         {
             var line = Parse("8\t.0815\tbd 30 08\tlda $0830,x\tloop    lda table,x");
+            var unnumbered = Parse("\t.1000\ta9 01\t\tlda #$01\tstart   lda #1");
 
             Assert.Equal(Parser.kLineTypeCode, line.classificationFlags);
             Assert.Equal(0x0815, line.address);
@@ -26,6 +27,10 @@ namespace VICEPDBMakeFunctions.Tests
             Assert.Equal("bd 30 08", line.monitor);
             Assert.Equal("lda $0830,x", line.monitorCode);
             Assert.Equal("loop    lda table,x", line.source);
+            Assert.Equal(0x1000, unnumbered.address);
+            Assert.Equal("a9 01", unnumbered.monitor);
+            Assert.Equal("lda #$01", unnumbered.monitorCode);
+            Assert.Equal("start   lda #1", unnumbered.source);
         }
 
         [Fact]
@@ -48,6 +53,7 @@ namespace VICEPDBMakeFunctions.Tests
             Assert.Equal(Parser.kLineTypeData, numbered.classificationFlags);
             Assert.Equal(0x0830, numbered.address);
             Assert.Equal("01 02 03", numbered.monitor);
+            Assert.Equal("table   .byte 1, 2, 3", numbered.source);
             Assert.Equal(Parser.kLineTypeData, unnumbered.classificationFlags);
             Assert.Equal(0x080b, unnumbered.address);
             Assert.Equal(0, unnumbered.sourceLineNumber);

@@ -108,23 +108,24 @@ namespace TassList
 
             if ((listLine.classificationFlags & Parser.kLineTypeCode) != 0)
             {
-                string idealHex = listLine.parts[2];
+                int hexPart = listLine.sourceLineNumber > 0 ? 2 : 1; // a line without a line number has one part less
+                string idealHex = listLine.parts[hexPart];
 
                 if (isStringMonitorCodeHex(idealHex))
                 {
                     // We have a line that includes the code hex
-                    listLine.monitor = listLine.parts[2];
-                    listLine.monitorCode = listLine.parts[3];
-                    listLine.source = listLine.parts[4];
-                    if (listLine.parts.Length >= 6 && !listLine.parts[5].TrimStart().StartsWith(";"))
+                    listLine.monitor = listLine.parts[hexPart];
+                    listLine.monitorCode = listLine.parts[hexPart + 1];
+                    listLine.source = listLine.parts[hexPart + 2];
+                    if (listLine.parts.Length >= hexPart + 4 && !listLine.parts[hexPart + 3].TrimStart().StartsWith(";"))
                     {
-                        listLine.source += "\t" + listLine.parts[5];
+                        listLine.source += "\t" + listLine.parts[hexPart + 3];
                     }
                 }
                 else
                 {
                     // we have a code line without the monitor code part, ie a line evaluated by the 6502
-                    listLine.source = listLine.parts[2];
+                    listLine.source = listLine.parts[hexPart];
                 }
             }
 
@@ -244,6 +245,7 @@ namespace TassList
                         line.monitorCode = theRestOfLine.Substring(MCodeTAB1Pos).Trim();// make sure spaces are removed too
                     }
                 }
+                theRestOfLine = theRestOfLine.Substring(purgeTAB1Pos); // the source follows the monitor
             }
 
             // the rest is the source line, we need to remove all the tabs
