@@ -102,6 +102,18 @@ namespace VICEPDBMakeFunctions.Tests
         }
 
         [Fact]
+        public void CodeLabelsOfTheMainFileWithoutLineNumbersAreFollowed()
+        {
+            string jsonFile = Path.Combine(Directory.CreateTempSubdirectory().FullName, "single.json");
+            var (exitCode, _) = Run("single.prg", "single.lst", "single.lbl", jsonFile);
+
+            Assert.Equal(0, exitCode);
+            var json = JObject.Parse(File.ReadAllText(jsonFile));
+            Assert.Equal("loop", (string)json["CodeLabels"][0x1002.ToString()]);
+            Assert.Equal(0x1006, (int)Function(json, 0x1000)["EndAddr"]);
+        }
+
+        [Fact]
         public void FirstLineOfASourceFileIsListed()
         {
             var (json, _) = RunOnSample(false);

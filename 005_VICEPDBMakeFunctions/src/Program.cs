@@ -393,8 +393,7 @@ namespace VICEPDBMakeFunctions
                         }
                         else if (bHaveCodeStuff)
                         {
-                            int listLineNumber = viceListLines[0].listLineNumber;
-                            string completeLine = m_tassListFileLines[listLineNumber];
+                            string completeLine = viceListLines[0].original; // a line without a line number has no listLineNumber
                             if (!completeLine.Contains(";&&NotCodeEntry"))
                             {
                                 m_jsonPDB.CodeLabels[addr] = codeVar.label;
