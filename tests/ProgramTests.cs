@@ -27,12 +27,12 @@ namespace VICEPDBMakeFunctions.Tests
             return (process.ExitCode, output);
         }
 
-        static (JObject json, string[] viceLines) RunOnSample(bool withViceFile)
+        static (JObject json, string[] viceLines) RunOnSample(bool withViceFile, string sample = "demo")
         {
             string folder = Directory.CreateTempSubdirectory().FullName;
-            string jsonFile = Path.Combine(folder, "demo.json");
-            string viceFile = Path.Combine(folder, "demo.vice");
-            var args = new[] { "demo.prg", "demo.lst", "demo.lbl", jsonFile, viceFile };
+            string jsonFile = Path.Combine(folder, sample + ".json");
+            string viceFile = Path.Combine(folder, sample + ".vice");
+            var args = new[] { sample + ".prg", sample + ".lst", sample + ".lbl", jsonFile, viceFile };
             var (exitCode, _) = Run(withViceFile ? args : args.Take(4).ToArray());
             Assert.Equal(0, exitCode);
             return (JObject.Parse(File.ReadAllText(jsonFile)), withViceFile ? File.ReadAllLines(viceFile) : null);
@@ -104,13 +104,19 @@ namespace VICEPDBMakeFunctions.Tests
         [Fact]
         public void CodeLabelsOfTheMainFileWithoutLineNumbersAreFollowed()
         {
-            string jsonFile = Path.Combine(Directory.CreateTempSubdirectory().FullName, "single.json");
-            var (exitCode, _) = Run("single.prg", "single.lst", "single.lbl", jsonFile);
+            var (json, _) = RunOnSample(false, "single");
 
-            Assert.Equal(0, exitCode);
-            var json = JObject.Parse(File.ReadAllText(jsonFile));
-            Assert.Equal("loop", (string)json["CodeLabels"][0x1002.ToString()]);
-            Assert.Equal(0x1006, (int)Function(json, 0x1000)["EndAddr"]);
+            Assert.Equal("loop", (string)json["CodeLabels"][0x1004.ToString()]);
+            Assert.Equal(0x1008, (int)Function(json, 0x1001)["EndAddr"]);
+        }
+
+        [Fact]
+        public void AssertWithNoCodeLabelAtOrBelowItHasAnUnknownLabel()
+        {
+            var (json, lines) = RunOnSample(true, "single");
+
+            Assert.Contains("break $1000 if x != $00", lines);
+            Assert.Equal("Unknown", (string)Assert.Single(json["AssertInfo"])["Label"]);
         }
 
         [Fact]

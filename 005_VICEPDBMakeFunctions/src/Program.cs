@@ -679,7 +679,7 @@ namespace VICEPDBMakeFunctions
 
                     try
                     {
-                        while (!m_jsonPDB.CodeLabels.ContainsKey(addrNum))
+                        while (addrNum >= 0 && !m_jsonPDB.CodeLabels.ContainsKey(addrNum))
                         {
                             addrNum--;
                         }
