@@ -97,6 +97,9 @@ namespace CodeTree6502
 			if (!m_branches.ContainsKey(target))
 			{
 				m_branches.Add(target, target);
+			}
+			if (!m_branchPairs.Exists(pair => pair[0] == source && pair[1] == target))
+			{
 				m_branchPairs.Add(new int[2] { source, target });
 			}
 		}

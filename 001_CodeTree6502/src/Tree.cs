@@ -168,10 +168,17 @@ namespace CodeTree6502
 
 				foreach (int jstAddr in func.GetCalls())
 				{
-					ASMFunction other = m_functionTable[jstAddr];
-					if (other.IsAddressOutsideFunc(func.StartAddress))
+					try
 					{
-						other.AddParent(func.StartAddress);
+						ASMFunction other = m_functionTable[jstAddr];
+						if (other.IsAddressOutsideFunc(func.StartAddress))
+						{
+							other.AddParent(func.StartAddress);
+						}
+					}
+					catch
+					{
+						Console.WriteLine("Unable to find " + jstAddr.ToString("X4") + " called from func at " + func.StartAddress.ToString("X4"));
 					}
 				}
 			}
@@ -251,6 +258,8 @@ namespace CodeTree6502
 						// check if func has 2 external nodes
 						if (func.GetNumberOfExternalJumps() == 2)
 						{
+							danglerNodes.Clear(); // none of an earlier block's branches
+							danglerIntTable.Clear();
 							int[] jumpAdresses = func.GetJumps();
 							foreach (int j in jumpAdresses)
 							{
@@ -363,11 +372,16 @@ namespace CodeTree6502
 					{
 						foreach (int addr in f.GetJumps())
 						{
-							if (f.IsAddressOutsideFunc(addr)) // if this jump is outside, its a branch
+							if (f.IsAddressOutsideFunc(addr) && m_functionTable.ContainsKey(addr)) // if this jump is outside, its a branch
 							{
 								targs.Add(m_functionTable[addr]);
 								targAddr.Add(addr);
 							}
+						}
+
+						if (targAddr.Count < 2)
+						{
+							continue; // a branch goes where no function is, such as memory that was not loaded
 						}
 
 						ASMFunction branch0 = m_functionTable[targAddr[0]];
@@ -416,10 +430,10 @@ namespace CodeTree6502
 					// now make sure order is f0->f1->f2 in memory ++
 					if (orderedList[0].EndAddress != orderedList[1].StartAddress | orderedList[1].EndAddress != orderedList[2].StartAddress)
 					{
-						break; // jump out!
+						continue; // not contiguous, look for another
 					}
 
-					ASMFunction func = ReplaceNodesWithNewFunctionFrom(matches.ToArray());
+					ASMFunction func = ReplaceNodesWithNewFunctionFrom(orderedList.ToArray());
 					func.FuncType = ESubFunctionType.IfElseBlock;
 					func.AppendExtraString("IfElse");
 				}
@@ -527,6 +541,7 @@ namespace CodeTree6502
 
 					if (func.IsParentHead())
 					{
+						funcLinks.Clear(); // none of an earlier head's children
 						AppendAllChildren(func, ref funcLinks);
 
 						if(funcLinks.Count >= 2)
@@ -598,6 +613,10 @@ namespace CodeTree6502
 
 			foreach(int jmpTo in func.GetJumps())
 			{
+				if (!m_functionTable.ContainsKey(jmpTo))
+				{
+					continue; // no function where memory was not loaded
+				}
 				ASMFunction onward = m_functionTable[jmpTo];
 				if (children.IndexOf(onward) < 0)
 				{
@@ -827,7 +846,7 @@ namespace CodeTree6502
 				// any cals - update their callers
 				foreach (int call in n.GetCalls())
 				{
-					if (call != startAddr)
+					if (call != startAddr && m_functionTable.ContainsKey(call)) // no function where memory was not loaded
 					{
 						m_functionTable[call].UpdateCallerTo(n.StartAddress, startAddr);
 					}
@@ -841,7 +860,10 @@ namespace CodeTree6502
 						if (jmp < startAddr || jmp >= func.EndAddress)
 						{
 							func.AddJumpee(jmp);
-							m_functionTable[jmp].UpdateParentTo(n.StartAddress, startAddr);
+							if (m_functionTable.ContainsKey(jmp)) // no function where memory was not loaded
+							{
+								m_functionTable[jmp].UpdateParentTo(n.StartAddress, startAddr);
+							}
 						}
 					}
 				}
