@@ -18,26 +18,17 @@ namespace VICEPDBMakeFunctions.Tests
             Assert.False(line.fileIsCommandLine);
         }
 
-        [Fact]
-        public void ParseLineKeepsTheDriveLetterOfAWindowsPath()
+        [Theory]
+        [InlineData(@"c:\asm\code.asm:8:1: loop = $0815", @"c:\asm\code.asm", 8, "loop", "$0815")]
+        [InlineData("code.asm:2:1: name = \"a:b=c\"", "code.asm", 2, "name", "\"a:b=c\"")]
+        public void ParseLineKeepsTheColonOfADriveLetterAndColonsAndEqualsInTheValue(string text, string file, int lineNum, string label, string value)
         {
-            var line = Parser.parseLine(@"c:\asm\code.asm:8:1: loop = $0815");
+            var line = Parser.parseLine(text);
 
-            Assert.Equal(@"c:\asm\code.asm", line.file);
-            Assert.Equal(8, line.lineNum);
-            Assert.Equal("loop", line.label);
-            Assert.Equal("$0815", line.value);
-        }
-
-        [Fact]
-        public void ParseLineKeepsColonsAndEqualsInTheValue()
-        {
-            var line = Parser.parseLine("code.asm:2:1: name = \"a:b=c\"");
-
-            Assert.Equal("code.asm", line.file);
-            Assert.Equal(2, line.lineNum);
-            Assert.Equal("name", line.label);
-            Assert.Equal("\"a:b=c\"", line.value);
+            Assert.Equal(file, line.file);
+            Assert.Equal(lineNum, line.lineNum);
+            Assert.Equal(label, line.label);
+            Assert.Equal(value, line.value);
         }
 
         [Fact]
