@@ -303,11 +303,9 @@ namespace TassList
         /// <returns></returns>
         public static string getFilenameFromFileDeclare(Line line)
         {
-            string result;
             string text = line.parts[1];
             int ColonPos = text.IndexOf(':');
-            result = text.Substring(ColonPos + 1).Trim();
-            return result;
+            return text.Substring(ColonPos + 1).Trim();
         }
 
         /// <summary>
@@ -325,8 +323,7 @@ namespace TassList
             {
                 addr = line.parts[0].Substring(1);
             }
-            int intaddress = Int32.Parse(addr, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture);
-            line.address = intaddress;
+            line.address = Int32.Parse(addr, System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>

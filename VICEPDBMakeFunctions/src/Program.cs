@@ -150,9 +150,9 @@ namespace VICEPDBMakeFunctions
 
         private static void EvaluateAndExtractFunctions()
         {
-            var keys = m_CodeTree.GetAsmFunctions();
+            var functions = m_CodeTree.GetAsmFunctions();
 
-            foreach (var set in keys)
+            foreach (var set in functions)
             {
                 var key = set.Key;
 
